@@ -6,7 +6,6 @@ using System.Linq;
 using System.Management;
 using System.Windows.Forms;
 using OpenCvSharp;
-using OpenCvSharp.CPlusPlus;
 using WindowsFormsApplication2.Properties;
 
 
@@ -117,8 +116,8 @@ namespace WindowsFormsApplication2
         /// <param name="type"></param>
         public void differ_image(string pathA, string pathB, int sp, byte type)
         {
-            Mat a = new Mat(pathA, LoadMode.Color);
-            Mat b = new Mat(pathB, LoadMode.Color);
+            Mat a = new Mat(pathA, ImreadModes.Color);
+            Mat b = new Mat(pathB, ImreadModes.Color);
 
             try
             {
@@ -214,18 +213,18 @@ namespace WindowsFormsApplication2
         /// <param name="imgB"></param>
         /// <param name="resultA"></param>
         /// <param name="resultB"></param>
-        private OpenCvSharp.CPlusPlus.Mat mark_differ(Mat imgB, Mat resultA, Mat resultB)
+        private OpenCvSharp.Mat mark_differ(Mat imgB, Mat resultA, Mat resultB)
         {
             // The image is lightened before marking so that the unchanged content appears faint.
             imgB = image_normalization(imgB);
-            MatOfByte3 bgraB = new MatOfByte3(imgB);
+            Mat<Vec3b> bgraB = new Mat<Vec3b>(imgB);
             MatIndexer<Vec3b> indexerB = bgraB.GetIndexer();
 
 
-            MatOfByte3 bgraA = new MatOfByte3(resultA);
+            Mat<Vec3b> bgraA = new Mat<Vec3b>(resultA);
             MatIndexer<Vec3b> indexerA = bgraA.GetIndexer();
 
-            MatOfByte3 bgraC = new MatOfByte3(resultB);
+            Mat<Vec3b> bgraC = new Mat<Vec3b>(resultB);
             MatIndexer<Vec3b> indexerC = bgraC.GetIndexer();
 
             for (int y = 0; y < imgB.Height; y++)
@@ -276,7 +275,7 @@ namespace WindowsFormsApplication2
         {
             try
             {
-                MatOfByte3 bgra = new MatOfByte3(input);
+                Mat<Vec3b> bgra = new Mat<Vec3b>(input);
                 MatIndexer<Vec3b> indexer = bgra.GetIndexer();
 
                 //輝度計算用
@@ -333,10 +332,10 @@ namespace WindowsFormsApplication2
         {
             try
             {
-                Mat matC = new Mat(path, LoadMode.Color);
+                Mat matC = new Mat(path, ImreadModes.Color);
 
                 #region 入力画像にロゴを挿入する処理
-                OpenCvSharp.CPlusPlus.Size sizeC = new OpenCvSharp.CPlusPlus.Size();
+                OpenCvSharp.Size sizeC = new OpenCvSharp.Size();
                
 
                 //比率のサイズ比を取得する
@@ -347,10 +346,10 @@ namespace WindowsFormsApplication2
 
                 matC = image_resize(matC, sizeC);
 
-                MatOfByte3 bgraB = new MatOfByte3(input);
+                Mat<Vec3b> bgraB = new Mat<Vec3b>(input);
                 MatIndexer<Vec3b> indexerB = bgraB.GetIndexer();
 
-                MatOfByte3 bgraC = new MatOfByte3(matC);
+                Mat<Vec3b> bgraC = new Mat<Vec3b>(matC);
                 MatIndexer<Vec3b> indexerC = bgraC.GetIndexer();
 
                 // The logo is drawn at the top-left corner. Pure-white logo pixels (blue 255) are
@@ -406,7 +405,7 @@ namespace WindowsFormsApplication2
         /// </summary>
         /// <param name="input"></param>
         /// <param name="size"></param>
-        private Mat image_resize(Mat input, OpenCvSharp.CPlusPlus.Size size)
+        private Mat image_resize(Mat input, OpenCvSharp.Size size)
         {
             Mat img1 = new Mat(size, MatType.CV_8UC1);
             Cv2.Resize(input, img1, img1.Size(), 0, 0, select_resize_alg(n));
@@ -417,22 +416,22 @@ namespace WindowsFormsApplication2
         /// 使用するリサイズアルゴリズムを選択する
         /// </summary>
         /// <param name="n"></param>
-        private OpenCvSharp.Interpolation select_resize_alg(int n)
+        private InterpolationFlags select_resize_alg(int n)
         {
             // The field n is 3, so resizing uses area interpolation unless it changes; unknown
             // values fall back to cubic.
             switch (n)
             {
                 case 1:
-                    return OpenCvSharp.Interpolation.NearestNeighbor;
+                    return InterpolationFlags.Nearest;
                 case 2:
-                    return OpenCvSharp.Interpolation.Linear;
+                    return InterpolationFlags.Linear;
                 case 3:
-                    return OpenCvSharp.Interpolation.Area;
+                    return InterpolationFlags.Area;
                 case 4:
-                    return OpenCvSharp.Interpolation.Cubic;
+                    return InterpolationFlags.Cubic;
                 default:
-                    return OpenCvSharp.Interpolation.Cubic;
+                    return InterpolationFlags.Cubic;
             }
         }
 
@@ -507,8 +506,8 @@ namespace WindowsFormsApplication2
         public int[] location_revision(string pathA, string pathB, Location_Revision lr,int count)
         {
             int[] difference_2d = new int[2];
-            Mat imgA = new Mat(pathA, LoadMode.Color);
-            Mat imgB = new Mat(pathB, LoadMode.Color);
+            Mat imgA = new Mat(pathA, ImreadModes.Color);
+            Mat imgB = new Mat(pathB, ImreadModes.Color);
 
             int difference_X = 0;
             int difference_Y = 0;
@@ -524,10 +523,10 @@ namespace WindowsFormsApplication2
                 // all-white image leaves its position at 0,0.
                 if (lr == Location_Revision.FirstFind)
                 {
-                    MatOfByte3 bgraA = new MatOfByte3(originalA);
+                    Mat<Vec3b> bgraA = new Mat<Vec3b>(originalA);
                     MatIndexer<Vec3b> indexerA = bgraA.GetIndexer();
 
-                    MatOfByte3 bgraB = new MatOfByte3(origianlB);
+                    Mat<Vec3b> bgraB = new Mat<Vec3b>(origianlB);
                     MatIndexer<Vec3b> indexerB = bgraB.GetIndexer();
 
                     int a_x = 0;
@@ -597,20 +596,20 @@ namespace WindowsFormsApplication2
                         x_sta = r.Next(1, (originalA.Width - width));
                         y_sta = r.Next(1, (originalA.Height - height));
 
-                        CvRect maskRect = new CvRect(x_sta, y_sta, width, height);
+                        Rect maskRect = new Rect(x_sta, y_sta, width, height);
 
                         Mat mask = new Mat(origianlB, maskRect);
 
                         //マッチングの座標比較計算用
-                        CvSize outSizeTemp = new CvSize(originalA.Width - maskRect.Width + 1,
+                        OpenCvSharp.Size outSizeTemp = new OpenCvSharp.Size(originalA.Width - maskRect.Width + 1,
                             (originalA.Height - maskRect.Height + 1));
                         Mat matResultTemp = new Mat(outSizeTemp, MatType.CV_32FC1);
                         // With SqDiffNormed the best match has the smallest score, so minLocTemp,
                         // not maxLocTemp, is the match position.
-                        Cv2.MatchTemplate(originalA, mask, matResultTemp, MatchTemplateMethod.SqDiffNormed);
+                        Cv2.MatchTemplate(originalA, mask, matResultTemp, TemplateMatchModes.SqDiffNormed);
 
-                        OpenCvSharp.CPlusPlus.Point minLocTemp = new OpenCvSharp.CPlusPlus.Point();
-                        OpenCvSharp.CPlusPlus.Point maxLocTemp = new OpenCvSharp.CPlusPlus.Point();
+                        OpenCvSharp.Point minLocTemp = new OpenCvSharp.Point();
+                        OpenCvSharp.Point maxLocTemp = new OpenCvSharp.Point();
                         Cv2.MinMaxLoc(matResultTemp, out minLocTemp, out maxLocTemp);
 
                         //差分値計算用
@@ -651,7 +650,7 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next(1, (originalA.Width - width) / 2);
                             y_sta = r.Next(1, (originalA.Height - height) / 2);
 
-                            CvRect maskRect1 = new CvRect(0, 0, originalA.Width / 2, originalA.Height / 2);
+                            Rect maskRect1 = new Rect(0, 0, originalA.Width / 2, originalA.Height / 2);
 
                             orginalmask = new Mat(originalA, maskRect1);
                         }
@@ -663,7 +662,7 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next(1, (originalA.Width - width) / 2);
                             y_sta = r.Next((originalA.Height) / 2, (originalA.Height - height));
 
-                            CvRect maskRect2 = new CvRect(0, originalA.Height / 2, originalA.Width / 2, originalA.Height / 2);
+                            Rect maskRect2 = new Rect(0, originalA.Height / 2, originalA.Width / 2, originalA.Height / 2);
 
                             orginalmask = new Mat(originalA, maskRect2);
                         }
@@ -675,7 +674,7 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next((originalA.Width) / 2, (originalA.Width - width));
                             y_sta = r.Next(1, (originalA.Height - height) / 2);
 
-                            CvRect maskRect3 = new CvRect((originalA.Width) / 2, 0, originalA.Width / 2, originalA.Height / 2);
+                            Rect maskRect3 = new Rect((originalA.Width) / 2, 0, originalA.Width / 2, originalA.Height / 2);
 
                             orginalmask = new Mat(originalA, maskRect3);
                         }
@@ -687,22 +686,22 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next((originalA.Width) / 2, (originalA.Width - width));
                             y_sta = r.Next((originalA.Height) / 2, (originalA.Height - height));
 
-                            CvRect maskRect4 = new CvRect((originalA.Width) / 2, (originalA.Height) / 2, (originalA.Width) / 2, (originalA.Height) / 2);
+                            Rect maskRect4 = new Rect((originalA.Width) / 2, (originalA.Height) / 2, (originalA.Width) / 2, (originalA.Height) / 2);
 
                             orginalmask = new Mat(originalA, maskRect4);
                         }
 
-                        CvRect maskRect = new CvRect(x_sta, y_sta, width, height);
+                        Rect maskRect = new Rect(x_sta, y_sta, width, height);
 
                         Mat mask = new Mat(origianlB, maskRect);
 
                         //マッチングの座標比較計算用
-                        CvSize outSizeTemp = new CvSize(orginalmask.Width - maskRect.Width + 1, (orginalmask.Height - maskRect.Height + 1));
+                        OpenCvSharp.Size outSizeTemp = new OpenCvSharp.Size(orginalmask.Width - maskRect.Width + 1, (orginalmask.Height - maskRect.Height + 1));
                         Mat matResultTemp = new Mat(outSizeTemp, MatType.CV_32FC1);
-                        Cv2.MatchTemplate(orginalmask, mask, matResultTemp, MatchTemplateMethod.SqDiffNormed);
+                        Cv2.MatchTemplate(orginalmask, mask, matResultTemp, TemplateMatchModes.SqDiffNormed);
 
-                        OpenCvSharp.CPlusPlus.Point minLocTemp = new OpenCvSharp.CPlusPlus.Point();
-                        OpenCvSharp.CPlusPlus.Point maxLocTemp = new OpenCvSharp.CPlusPlus.Point();
+                        OpenCvSharp.Point minLocTemp = new OpenCvSharp.Point();
+                        OpenCvSharp.Point maxLocTemp = new OpenCvSharp.Point();
 
                         Cv2.MinMaxLoc(matResultTemp, out minLocTemp, out maxLocTemp);
 
@@ -749,9 +748,9 @@ namespace WindowsFormsApplication2
                     difference_Y >= 0) // x (+) y (+)
                 {
                     //オリジナル座標を基準にズレた対象から切り出す
-                    CvRect aRect = new CvRect(0, 0, imgA.Width - difference_X, imgA.Height - difference_Y);
+                    Rect aRect = new Rect(0, 0, imgA.Width - difference_X, imgA.Height - difference_Y);
                     matAT = new Mat(imgA, aRect);
-                    CvRect bRect = new CvRect(difference_X, difference_Y, imgB.Width - difference_X, imgB.Height - difference_Y);
+                    Rect bRect = new Rect(difference_X, difference_Y, imgB.Width - difference_X, imgB.Height - difference_Y);
                     matBT = new Mat(imgB, bRect);
                 }
                 else if (difference_X < 0 && difference_Y >= 0) // x (-) y (+)
@@ -759,26 +758,26 @@ namespace WindowsFormsApplication2
                     // After the absolute value the shift is applied to A's left edge instead of
                     // B's, keeping the crops the same width.
                     difference_X = (Math.Abs(difference_X));
-                    CvRect aRect = new CvRect(difference_X, 0, imgA.Width - difference_X, imgA.Height - difference_Y);
+                    Rect aRect = new Rect(difference_X, 0, imgA.Width - difference_X, imgA.Height - difference_Y);
                     matAT = new Mat(imgA, aRect);
-                    CvRect bRect = new CvRect(0, difference_Y, imgB.Width - difference_X, imgB.Height - difference_Y);
+                    Rect bRect = new Rect(0, difference_Y, imgB.Width - difference_X, imgB.Height - difference_Y);
                     matBT = new Mat(imgB, bRect);
                 }
                 else if (difference_X >= 0 && difference_Y < 0) // x (+) y (-)
                 {
                     difference_Y = Math.Abs(difference_Y);
-                    CvRect aRect = new CvRect(0, difference_Y, imgA.Width - difference_X, imgA.Height - difference_Y);
+                    Rect aRect = new Rect(0, difference_Y, imgA.Width - difference_X, imgA.Height - difference_Y);
                     matAT = new Mat(imgA, aRect);
-                    CvRect bRect = new CvRect(difference_X, 0, imgB.Width - difference_X, imgB.Height - difference_Y);
+                    Rect bRect = new Rect(difference_X, 0, imgB.Width - difference_X, imgB.Height - difference_Y);
                     matBT = new Mat(imgB, bRect);
                 }
                 else // x (-) y (-)
                 {
                     difference_X = Math.Abs(difference_X);
                     difference_Y = Math.Abs(difference_Y);
-                    CvRect aRect = new CvRect(difference_X, difference_Y, imgA.Width - difference_X, imgA.Height - difference_Y);
+                    Rect aRect = new Rect(difference_X, difference_Y, imgA.Width - difference_X, imgA.Height - difference_Y);
                     matAT = new Mat(imgA, aRect);
-                    CvRect bRect = new CvRect(0, 0, imgB.Width - difference_X, imgB.Height - difference_Y);
+                    Rect bRect = new Rect(0, 0, imgB.Width - difference_X, imgB.Height - difference_Y);
                     matBT = new Mat(imgB, bRect);
                 }
 
@@ -896,22 +895,22 @@ namespace WindowsFormsApplication2
         public void FeatureMatching(string pathA, string pathB)
         {
             //画像の読み込み  
-            Mat imgA = new Mat(pathA, LoadMode.Grayscale);  //左に表示  
-            Mat imgB = new Mat(pathB, LoadMode.Grayscale);  //右に表示  
+            Mat imgA = new Mat(pathA, ImreadModes.Grayscale);  //左に表示  
+            Mat imgB = new Mat(pathB, ImreadModes.Grayscale);  //右に表示  
             KeyPoint[] keypointsA, keypointsB;              //画像から見つけた特徴点  
-            MatOfFloat descriptorsA = new MatOfFloat();//記述子     
-            MatOfFloat descriptorsB = new MatOfFloat();//記述子  
+            Mat descriptorsA = new Mat();//記述子     
+            Mat descriptorsB = new Mat();//記述子  
 
             // nfeatures 0 keeps all keypoints; the remaining values are octave layers, contrast
             // threshold, edge threshold and sigma.
-            SIFT sift = new SIFT(0, 3, 0.04, 10, 1.6);//特徴量検出アルゴリズム  
+            OpenCvSharp.Features2D.SIFT sift = OpenCvSharp.Features2D.SIFT.Create(0, 3, 0.04, 10, 1.6);//特徴量検出アルゴリズム  
 
-            sift.Run(imgA, null, out keypointsA, descriptorsA, false);//特徴量の検出  
+            sift.DetectAndCompute(imgA, null, out keypointsA, descriptorsA, false);//特徴量の検出  
 
-            sift.Run(imgB, null, out keypointsB, descriptorsB, false);//特徴量の検出  
+            sift.DetectAndCompute(imgB, null, out keypointsB, descriptorsB, false);//特徴量の検出  
 
             // With crossCheck true, only pairs that are each other's best match are kept.
-            BFMatcher match = new BFMatcher(NormType.L2, true);  //総当たり法の対応付け  
+            BFMatcher match = new BFMatcher(NormTypes.L2, true);  //総当たり法の対応付け  
 
             DMatch[] matches = match.Match(descriptorsA, descriptorsB); //対応付けの結果   
                       

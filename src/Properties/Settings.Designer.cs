@@ -330,11 +330,11 @@ namespace WindowsFormsApplication2.Properties
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public global::OpenCvSharp.CPlusPlus.Mat result_image
+        public global::OpenCvSharp.Mat result_image
         {
             get
             {
-                return ((global::OpenCvSharp.CPlusPlus.Mat)(this["result_image"]));
+                return ((global::OpenCvSharp.Mat)(this["result_image"]));
             }
             set
             {
