@@ -27,7 +27,8 @@ namespace WindowsFormsApplication2
         /// and with it the system's libtiff, libjpeg and libpng, OpenCV's bundled codecs would bind
         /// to those, and Cv2.ImWrite of a .tif then corrupts the heap. Loading the library once with
         /// RTLD_NOW | RTLD_DEEPBIND, before the first OpenCV call, makes it bind to its own codecs.
-        /// libgdiplus is loaded first, so that the system's codecs are not bound into OpenCV's scope.
+        /// Windows Forms is started first: its first control loads libgdiplus and GTK 2, which must
+        /// not be bound into the scope of OpenCV's own codecs and GTK 3.
         /// Windows needs none of this.
         /// </summary>
         internal static void LoadOpenCv()
@@ -36,9 +37,8 @@ namespace WindowsFormsApplication2
             {
                 return;
             }
-            new System.Drawing.Bitmap(1, 1).Dispose();
-            string dir = Path.GetDirectoryName(typeof(Program).Assembly.Location);
-            dlopen(Path.Combine(dir, "libOpenCvSharpExtern.so"), 0x002 | 0x008);
+            new Control().Dispose();
+            dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libOpenCvSharpExtern.so"), 0x002 | 0x008);
         }
     }
 }
