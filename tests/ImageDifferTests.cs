@@ -13,12 +13,13 @@ namespace WindowsFormsApplication2.Tests
         static readonly Rect Area = new Rect(10, 10, 140, 110);
 
         /// <summary>
-        /// A and B share a grey block; A alone is black at (5, 5) and B alone at (25, 5).
+        /// A and B share a grey block in the bottom-right corner; A alone is black at (5, 5) and B
+        /// alone at (25, 5).
         /// </summary>
         Mat differ_result(byte type, int split)
         {
             Mat a = new Mat(47, 61, MatType.CV_8UC3, Scalar.White);
-            a[new Rect(40, 30, 10, 10)].SetTo(new Scalar(100, 100, 100));
+            a[new Rect(40, 30, 21, 17)].SetTo(new Scalar(100, 100, 100));
             Mat b = a.Clone();
             a[new Rect(5, 5, 10, 10)].SetTo(Scalar.Black);
             b[new Rect(25, 5, 10, 10)].SetTo(Scalar.Black);
