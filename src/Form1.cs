@@ -14,16 +14,16 @@ namespace WindowsFormsApplication2
     {
         ImageDiffer differ = new ImageDiffer();
 
-        internal PictureBox pictureBoxA = new PictureBox();
-        internal PictureBox pictureBoxB = new PictureBox();
-        internal PictureBox pictureBoxResult = new PictureBox();
-        internal Label labelSizeA = new Label();
-        internal Label labelSizeB = new Label();
+        PictureBox pictureBoxA = new PictureBox();
+        PictureBox pictureBoxB = new PictureBox();
+        PictureBox pictureBoxResult = new PictureBox();
+        Label labelSizeA = new Label();
+        Label labelSizeB = new Label();
         internal ComboBox comboRevision = new ComboBox();
-        internal NumericUpDown numericCount = new NumericUpDown();
+        NumericUpDown numericCount = new NumericUpDown();
         internal ComboBox comboType = new ComboBox();
-        internal NumericUpDown numericSplit = new NumericUpDown();
-        internal NumericUpDown numericLogoSize = new NumericUpDown();
+        NumericUpDown numericSplit = new NumericUpDown();
+        NumericUpDown numericLogoSize = new NumericUpDown();
         internal Button buttonCompare;
 
         public Form1()
