@@ -201,7 +201,7 @@ namespace WindowsFormsApplication2
         void feature_matching()
         {
             differ.FeatureMatching(Settings.Default.filenameA, Settings.Default.filenameB);
-            pictureBoxResult.Image = to_image(File.ReadAllBytes(@"C:\test\result_Sift_image.tif"));
+            pictureBoxResult.Image = to_image(File.ReadAllBytes(differ.culcdir + "\\result_Sift_image.tif"));
         }
 
         void show_result()

@@ -461,6 +461,8 @@ namespace WindowsFormsApplication2
             }
 
             get_image1.Save(culc);
+            get_image1.Dispose();
+            image.Dispose();
             return culc;
 
         }
@@ -491,6 +493,8 @@ namespace WindowsFormsApplication2
                 culc = culcdir + "\\" + "b" + Path.GetFileName(input);
             }
             get_image1.Save(culc);
+            get_image1.Dispose();
+            image.Dispose();
             return culc;
         }
 
@@ -585,9 +589,9 @@ namespace WindowsFormsApplication2
                 {
                     #region RandumMaskTemplate
                     List<string> XYList = new List<string>();
+                    Random r = new System.Random();
                     for (int i = 0; i < count; i++)
                     {
-                        Random r = new System.Random();
                         // The mask is x_mask and y_mask percent of the scaled image. For example,
                         // 1000x800 with 8 gives 80x64. Its top-left is drawn from [1, W - w) so
                         // the mask always fits inside B.
@@ -611,6 +615,8 @@ namespace WindowsFormsApplication2
                         OpenCvSharp.Point minLocTemp = new OpenCvSharp.Point();
                         OpenCvSharp.Point maxLocTemp = new OpenCvSharp.Point();
                         Cv2.MinMaxLoc(matResultTemp, out minLocTemp, out maxLocTemp);
+                        mask.Release();
+                        matResultTemp.Release();
 
                         //差分値計算用
                         XYList.Add((x_sta - minLocTemp.X).ToString() + ":" + (y_sta - minLocTemp.Y).ToString());
@@ -628,9 +634,9 @@ namespace WindowsFormsApplication2
                 if (lr == Location_Revision.QuaterAreaRandumMaskTempalte)
                 {
                     var xyList = new List<string>();
+                    Random r = new System.Random();
                     for (int i = 0; i < 4 * count; i++)
                     {
-                        Random r = new System.Random();
 
                         int origin_x = 0;
                         int origin_y = 0;
@@ -707,6 +713,7 @@ namespace WindowsFormsApplication2
 
                         orginalmask.Release();
                         mask.Release();
+                        matResultTemp.Release();
 
                         //差分値計算用
                         xyList.Add((x_sta - minLocTemp.X - origin_x).ToString() + ":" + (y_sta - minLocTemp.Y - origin_y).ToString());
@@ -718,6 +725,8 @@ namespace WindowsFormsApplication2
                     difference_Y = int.Parse(top.Split(':')[1]);
                 }
                 #endregion
+                originalA.Release();
+                origianlB.Release();
 
                 //差分値は一見妥当ぽく思えるが，もとあったサイズをずらした差分に対応できない問題がある
                 //そのため，元の画像に対する計算結果を出して計算結果を保存するようにした
@@ -784,6 +793,8 @@ namespace WindowsFormsApplication2
                 //保存先は culcpathA と culcpathB で決め打ちする
                 Cv2.ImWrite(culcpathA, matAT);
                 Cv2.ImWrite(culcpathB, matBT);
+                matAT.Release();
+                matBT.Release();
                 
                 //ズレ補正結果をMessage表示
                 MessageBox.Show(
@@ -808,6 +819,11 @@ namespace WindowsFormsApplication2
                     MessageBoxIcon.Hand,
                     MessageBoxDefaultButton.Button2);
             }
+            finally
+            {
+                imgA.Release();
+                imgB.Release();
+            }
 
             return difference_2d;
         }
@@ -828,10 +844,12 @@ namespace WindowsFormsApplication2
         public int[] image_size(string path)
         {
             int[] size = new int[2];
-            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-            size[0] = System.Drawing.Image.FromStream(fs, false, false).Width;
-            size[1] = System.Drawing.Image.FromStream(fs, false, false).Height;
-            fs.Close();
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(fs, false, false))
+            {
+                size[0] = image.Width;
+                size[1] = image.Height;
+            }
             return size;
         }
 
@@ -842,9 +860,12 @@ namespace WindowsFormsApplication2
         /// <returns></returns>
         public int culc_image_rate(string path)
         {
-            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-            int width = System.Drawing.Image.FromStream(fs, false, false).Width;
-            fs.Close();
+            int width;
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(fs, false, false))
+            {
+                width = image.Width;
+            }
 
             int rate = 0;
             // Wider images are processed at a smaller scale. For example, width 8000 gives 40, so
@@ -917,7 +938,7 @@ namespace WindowsFormsApplication2
             Mat imgAB = new Mat();  //違いを描画する
             Cv2.DrawMatches(imgA, keypointsA, imgB, keypointsB, matches, imgAB);//対応している箇所に直線を引く  
 
-            Cv2.ImWrite(@"C:\test\result_Sift_image.tif", imgAB);
+            Cv2.ImWrite(culcdir + "\\" + "result_Sift_image.tif", imgAB);
         }
 
     }

@@ -138,7 +138,7 @@ namespace WindowsFormsApplication2.Tests
         [Fact]
         public void FeatureMatching_WritesBothImagesSideBySide()
         {
-            string written = Path.GetFullPath(@"C:\test\result_Sift_image.tif");
+            string written = differ.culcdir + "\\result_Sift_image.tif";
             File.Delete(written);
             differ.FeatureMatching(Save("a.png", Textured(200, 160, Area, 0, 0)), Save("b.png", Textured(180, 160, Area, 7, 5)));
             Assert.Equal(380, new Mat(written).Width);
