@@ -519,7 +519,7 @@ namespace WindowsFormsApplication2
             try
             {
                 Mat originalA = image_resize(imgA, image_rate);
-                Mat origianlB = image_resize(imgB, image_rate);
+                Mat originalB = image_resize(imgB, image_rate);
 
                 #region 最小ズレ値を見つける処理
                 // Offset is taken from the first non-white pixel (blue below 255) in row-major
@@ -530,7 +530,7 @@ namespace WindowsFormsApplication2
                     Mat<Vec3b> bgraA = new Mat<Vec3b>(originalA);
                     MatIndexer<Vec3b> indexerA = bgraA.GetIndexer();
 
-                    Mat<Vec3b> bgraB = new Mat<Vec3b>(origianlB);
+                    Mat<Vec3b> bgraB = new Mat<Vec3b>(originalB);
                     MatIndexer<Vec3b> indexerB = bgraB.GetIndexer();
 
                     int a_x = 0;
@@ -602,7 +602,7 @@ namespace WindowsFormsApplication2
 
                         Rect maskRect = new Rect(x_sta, y_sta, width, height);
 
-                        Mat mask = new Mat(origianlB, maskRect);
+                        Mat mask = new Mat(originalB, maskRect);
 
                         //マッチングの座標比較計算用
                         OpenCvSharp.Size outSizeTemp = new OpenCvSharp.Size(originalA.Width - maskRect.Width + 1,
@@ -644,7 +644,7 @@ namespace WindowsFormsApplication2
                         int width = (x_mask * (originalA.Width) / 100);
                         int height = (y_mask * (originalA.Height) / 100);
 
-                        Mat orginalmask = new Mat();
+                        Mat quadrantA = new Mat();
                         // i % 4 cycles through the top-left, bottom-left, top-right and
                         // bottom-right quadrants, so each quadrant gets count trials. The mask is
                         // taken from B within the quadrant of A it is searched in.
@@ -656,9 +656,9 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next(1, (originalA.Width - width) / 2);
                             y_sta = r.Next(1, (originalA.Height - height) / 2);
 
-                            Rect maskRect1 = new Rect(0, 0, originalA.Width / 2, originalA.Height / 2);
+                            Rect quadrantRect = new Rect(0, 0, originalA.Width / 2, originalA.Height / 2);
 
-                            orginalmask = new Mat(originalA, maskRect1);
+                            quadrantA = new Mat(originalA, quadrantRect);
                         }
                         else if (i % 4 == 1)
                         {
@@ -668,9 +668,9 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next(1, (originalA.Width - width) / 2);
                             y_sta = r.Next((originalA.Height) / 2, (originalA.Height - height));
 
-                            Rect maskRect2 = new Rect(0, originalA.Height / 2, originalA.Width / 2, originalA.Height / 2);
+                            Rect quadrantRect = new Rect(0, originalA.Height / 2, originalA.Width / 2, originalA.Height / 2);
 
-                            orginalmask = new Mat(originalA, maskRect2);
+                            quadrantA = new Mat(originalA, quadrantRect);
                         }
                         else if (i % 4 == 2)
                         {
@@ -680,9 +680,9 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next((originalA.Width) / 2, (originalA.Width - width));
                             y_sta = r.Next(1, (originalA.Height - height) / 2);
 
-                            Rect maskRect3 = new Rect((originalA.Width) / 2, 0, originalA.Width / 2, originalA.Height / 2);
+                            Rect quadrantRect = new Rect((originalA.Width) / 2, 0, originalA.Width / 2, originalA.Height / 2);
 
-                            orginalmask = new Mat(originalA, maskRect3);
+                            quadrantA = new Mat(originalA, quadrantRect);
                         }
                         else
                         {
@@ -692,26 +692,26 @@ namespace WindowsFormsApplication2
                             x_sta = r.Next((originalA.Width) / 2, (originalA.Width - width));
                             y_sta = r.Next((originalA.Height) / 2, (originalA.Height - height));
 
-                            Rect maskRect4 = new Rect((originalA.Width) / 2, (originalA.Height) / 2, (originalA.Width) / 2, (originalA.Height) / 2);
+                            Rect quadrantRect = new Rect((originalA.Width) / 2, (originalA.Height) / 2, (originalA.Width) / 2, (originalA.Height) / 2);
 
-                            orginalmask = new Mat(originalA, maskRect4);
+                            quadrantA = new Mat(originalA, quadrantRect);
                         }
 
                         Rect maskRect = new Rect(x_sta, y_sta, width, height);
 
-                        Mat mask = new Mat(origianlB, maskRect);
+                        Mat mask = new Mat(originalB, maskRect);
 
                         //マッチングの座標比較計算用
-                        OpenCvSharp.Size outSizeTemp = new OpenCvSharp.Size(orginalmask.Width - maskRect.Width + 1, (orginalmask.Height - maskRect.Height + 1));
+                        OpenCvSharp.Size outSizeTemp = new OpenCvSharp.Size(quadrantA.Width - maskRect.Width + 1, (quadrantA.Height - maskRect.Height + 1));
                         Mat matResultTemp = new Mat(outSizeTemp, MatType.CV_32FC1);
-                        Cv2.MatchTemplate(orginalmask, mask, matResultTemp, TemplateMatchModes.SqDiffNormed);
+                        Cv2.MatchTemplate(quadrantA, mask, matResultTemp, TemplateMatchModes.SqDiffNormed);
 
                         OpenCvSharp.Point minLocTemp = new OpenCvSharp.Point();
                         OpenCvSharp.Point maxLocTemp = new OpenCvSharp.Point();
 
                         Cv2.MinMaxLoc(matResultTemp, out minLocTemp, out maxLocTemp);
 
-                        orginalmask.Release();
+                        quadrantA.Release();
                         mask.Release();
                         matResultTemp.Release();
 
@@ -726,7 +726,7 @@ namespace WindowsFormsApplication2
                 }
                 #endregion
                 originalA.Release();
-                origianlB.Release();
+                originalB.Release();
 
                 //差分値は一見妥当ぽく思えるが，もとあったサイズをずらした差分に対応できない問題がある
                 //そのため，元の画像に対する計算結果を出して計算結果を保存するようにした
