@@ -105,7 +105,7 @@ namespace WindowsFormsApplication2
         /// <summary>
         /// 画像ファイルを選んで設定に格納し、サムネイルとサイズを表示する
         /// </summary>
-        void select_image(PictureBox box, Label label, byte n)
+        void select_image(PictureBox box, Label label, byte image_no)
         {
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
@@ -121,7 +121,7 @@ namespace WindowsFormsApplication2
                     MessageBox.Show("対応していない画像ファイルです", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
                 }
-                if (n == 1)
+                if (image_no == 1)
                 {
                     Settings.Default.filenameA = path;
                 }
@@ -129,7 +129,7 @@ namespace WindowsFormsApplication2
                 {
                     Settings.Default.filenameB = path;
                 }
-                box.Image = to_image(File.ReadAllBytes(differ.image_resize(path, box.Width, box.Height, n)));
+                box.Image = to_image(File.ReadAllBytes(differ.image_resize(path, box.Width, box.Height, image_no)));
                 int[] size = differ.image_size(path);
                 label.Text = size[0] + " x " + size[1];
             }

@@ -78,7 +78,7 @@ namespace WindowsFormsApplication2
         /// 画像処理オプション用
         /// resizeアルゴリズムの選択 CV_INTER_NN or CV_INTER_LINEAR or CV_INTER_CUBIC or CV_INTER_AREA
         /// </summary>
-        private byte n = 3;
+        private byte resize_alg = 3;
 
         /// <summary>
         /// 作業用ディレクトリをマイドキュメント配下に設定する
@@ -397,7 +397,7 @@ namespace WindowsFormsApplication2
             // Integer percent scaling; for example, 1234 wide at 50 gives 617. Resize reallocates
             // the output to the source's type, so CV_8UC1 here only carries the size.
             Mat img1 = new Mat(input.Height * rate / 100, input.Width * rate / 100, MatType.CV_8UC1);
-            Cv2.Resize(input, img1, img1.Size(), 0, 0, select_resize_alg(n));
+            Cv2.Resize(input, img1, img1.Size(), 0, 0, select_resize_alg(resize_alg));
             return img1;
         }
         /// <summary>
@@ -408,19 +408,19 @@ namespace WindowsFormsApplication2
         private Mat image_resize(Mat input, OpenCvSharp.Size size)
         {
             Mat img1 = new Mat(size, MatType.CV_8UC1);
-            Cv2.Resize(input, img1, img1.Size(), 0, 0, select_resize_alg(n));
+            Cv2.Resize(input, img1, img1.Size(), 0, 0, select_resize_alg(resize_alg));
             return img1;
         }
 
         /// <summary>
         /// 使用するリサイズアルゴリズムを選択する
         /// </summary>
-        /// <param name="n"></param>
-        private InterpolationFlags select_resize_alg(int n)
+        /// <param name="alg"></param>
+        private InterpolationFlags select_resize_alg(int alg)
         {
-            // The field n is 3, so resizing uses area interpolation unless it changes; unknown
-            // values fall back to cubic.
-            switch (n)
+            // The field resize_alg is 3, so resizing uses area interpolation unless it changes;
+            // unknown values fall back to cubic.
+            switch (alg)
             {
                 case 1:
                     return InterpolationFlags.Nearest;
@@ -441,15 +441,15 @@ namespace WindowsFormsApplication2
         /// <param name="input"></param>
         /// <param name="width"></param>
         /// <param name="height"></param>
-        /// <param name="n"></param>
-        public string image_resize(string input, int width, int height, byte n)
+        /// <param name="image_no"></param>
+        public string image_resize(string input, int width, int height, byte image_no)
         {
             System.Drawing.Image image = System.Drawing.Image.FromFile(input);
 
             // The callback is required by GetThumbnailImage and is never invoked for normal use.
             Image get_image1 = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
             string culc = null;
-            if (n == 1)
+            if (image_no == 1)
             {
                 // The th_a and th_b prefixes keep the two inputs' outputs apart when they share a
                 // file name.
@@ -473,8 +473,8 @@ namespace WindowsFormsApplication2
         /// </summary>
         /// <param name="input"></param>
         /// <param name="rate"></param>
-        /// <param name="n"></param>
-        public string image_resize(string input, int rate, byte n)
+        /// <param name="image_no"></param>
+        public string image_resize(string input, int rate, byte image_no)
         {
             System.Drawing.Image image = System.Drawing.Image.FromFile(input);
             //比率指定でリサイズ
@@ -483,7 +483,7 @@ namespace WindowsFormsApplication2
             Image get_image1 = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
 
             string culc = null;
-            if (n == 1)
+            if (image_no == 1)
             {
                 // The a and b prefixes keep the two inputs' outputs apart in culcdir.
                 culc = culcdir + "\\" + "a" + Path.GetFileName(input);
