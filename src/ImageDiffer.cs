@@ -447,7 +447,7 @@ namespace WindowsFormsApplication2
             System.Drawing.Image image = System.Drawing.Image.FromFile(input);
 
             // The callback is required by GetThumbnailImage and is never invoked for normal use.
-            Image get_image1 = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
+            Image thumbnail = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
             string culc = null;
             if (image_no == 1)
             {
@@ -460,8 +460,8 @@ namespace WindowsFormsApplication2
                 culc = culcdir + "\\" + "th_b" + Path.GetFileName(input);
             }
 
-            get_image1.Save(culc);
-            get_image1.Dispose();
+            thumbnail.Save(culc);
+            thumbnail.Dispose();
             image.Dispose();
             return culc;
 
@@ -480,7 +480,7 @@ namespace WindowsFormsApplication2
             //比率指定でリサイズ
             int width = image.Width * rate / 100;
             int height = image.Height * rate / 100;
-            Image get_image1 = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
+            Image thumbnail = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
 
             string culc = null;
             if (image_no == 1)
@@ -492,8 +492,8 @@ namespace WindowsFormsApplication2
             {
                 culc = culcdir + "\\" + "b" + Path.GetFileName(input);
             }
-            get_image1.Save(culc);
-            get_image1.Dispose();
+            thumbnail.Save(culc);
+            thumbnail.Dispose();
             image.Dispose();
             return culc;
         }
