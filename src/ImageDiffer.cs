@@ -213,7 +213,7 @@ namespace WindowsFormsApplication2
         /// <param name="imgB"></param>
         /// <param name="resultA"></param>
         /// <param name="resultB"></param>
-        private OpenCvSharp.Mat mark_differ(Mat imgB, Mat resultA, Mat resultB)
+        private Mat mark_differ(Mat imgB, Mat resultA, Mat resultB)
         {
             // The image is lightened before marking so that the unchanged content appears faint.
             imgB = image_normalization(imgB);
@@ -589,7 +589,7 @@ namespace WindowsFormsApplication2
                 {
                     #region RandumMaskTemplate
                     List<string> XYList = new List<string>();
-                    Random r = new System.Random();
+                    Random r = new Random();
                     for (int i = 0; i < count; i++)
                     {
                         // The mask is x_mask and y_mask percent of the scaled image. For example,
@@ -612,8 +612,8 @@ namespace WindowsFormsApplication2
                         // not maxLocTemp, is the match position.
                         Cv2.MatchTemplate(originalA, mask, matResultTemp, TemplateMatchModes.SqDiffNormed);
 
-                        OpenCvSharp.Point minLocTemp = new OpenCvSharp.Point();
-                        OpenCvSharp.Point maxLocTemp = new OpenCvSharp.Point();
+                        OpenCvSharp.Point minLocTemp;
+                        OpenCvSharp.Point maxLocTemp;
                         Cv2.MinMaxLoc(matResultTemp, out minLocTemp, out maxLocTemp);
                         mask.Release();
                         matResultTemp.Release();
@@ -634,7 +634,7 @@ namespace WindowsFormsApplication2
                 if (lr == Location_Revision.QuaterAreaRandumMaskTempalte)
                 {
                     var xyList = new List<string>();
-                    Random r = new System.Random();
+                    Random r = new Random();
                     for (int i = 0; i < 4 * count; i++)
                     {
 
@@ -644,7 +644,7 @@ namespace WindowsFormsApplication2
                         int width = (x_mask * (originalA.Width) / 100);
                         int height = (y_mask * (originalA.Height) / 100);
 
-                        Mat quadrantA = new Mat();
+                        Mat quadrantA;
                         // i % 4 cycles through the top-left, bottom-left, top-right and
                         // bottom-right quadrants, so each quadrant gets count trials. The mask is
                         // taken from B within the quadrant of A it is searched in.
@@ -706,8 +706,8 @@ namespace WindowsFormsApplication2
                         Mat matResultTemp = new Mat(outSizeTemp, MatType.CV_32FC1);
                         Cv2.MatchTemplate(quadrantA, mask, matResultTemp, TemplateMatchModes.SqDiffNormed);
 
-                        OpenCvSharp.Point minLocTemp = new OpenCvSharp.Point();
-                        OpenCvSharp.Point maxLocTemp = new OpenCvSharp.Point();
+                        OpenCvSharp.Point minLocTemp;
+                        OpenCvSharp.Point maxLocTemp;
 
                         Cv2.MinMaxLoc(matResultTemp, out minLocTemp, out maxLocTemp);
 
@@ -730,7 +730,7 @@ namespace WindowsFormsApplication2
 
                 //差分値は一見妥当ぽく思えるが，もとあったサイズをずらした差分に対応できない問題がある
                 //そのため，元の画像に対する計算結果を出して計算結果を保存するようにした
-                double rate = (double)image_rate * 0.01;
+                double rate = image_rate * 0.01;
                 // The shift was measured on copies scaled to image_rate percent, so dividing by
                 // rate gives it in full-size pixels. For example, image_rate 50 and a measured
                 // shift of 7 give 14; the cast truncates toward zero.
@@ -749,8 +749,8 @@ namespace WindowsFormsApplication2
                 }
 
                 //ズレ補正処理
-                Mat matAT = new Mat();
-                Mat matBT = new Mat();
+                Mat matAT;
+                Mat matBT;
 
                 //--矩形切り出しして保存する
                 if (difference_X >= 0 &&
